@@ -137,6 +137,7 @@ namespace Assets.Scripts.Game.Core
             {
                 g -= je;
                 PlayerPrefs.SetInt("isCoinsCnt", g);
+                _coinsCnt = g;
             }
         }
 
