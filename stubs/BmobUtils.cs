@@ -53,7 +53,7 @@ namespace engine.utils.bmob.utils
             callback("{\"updatedAt\":\"" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\"}", null);
         }
 
-        // where: {"field":value} or {"field":{"$gt":value}}; query: order=-a,b&count=N.
+        // where: {"field":value} or {"field":{"$gt" or "$lt":value}}; query: order=-a,b&count=N.
         public static IEnumerator Find(string table, string where, string query, Action<string, string> callback)
         {
             yield return null;
@@ -61,7 +61,7 @@ namespace engine.utils.bmob.utils
             foreach (KeyValuePair<string, JsonNode> cond in JsonNode.Parse(where).AsObject())
             {
                 rows = rows.Where(r => cond.Value is JsonObject ops
-                    ? ops.All(op => r[cond.Key] != null && (op.Key == "$gt" ? Compare(r[cond.Key], op.Value) > 0 : Compare(r[cond.Key], op.Value) < 0))
+                    ? ops.All(op => r[cond.Key] != null && Compare(r[cond.Key], op.Value) * (op.Key == "$gt" ? 1 : op.Key == "$lt" ? -1 : 0) > 0)
                     : JsonNode.DeepEquals(r[cond.Key], cond.Value));
             }
             Dictionary<string, string> q = query.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);

@@ -3,7 +3,6 @@ using Assets.Scripts.Game.Rank;
 using engine;
 using engine.utils;
 using engine.utils.bmob.utils;
-using FairyGUI;
 using System;
 using System.IO;
 using System.Linq;
