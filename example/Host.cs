@@ -125,8 +125,9 @@ public static class Host
     public static bool Command(string line)
     {
         string[] words = line.Trim().Split(' ', 3);
-        GObject target = words.Length > 1 && words[0] != "wait" ? Find(words[1]) : null;
-        if (words.Length > 1 && words[0] != "wait" && target == null)
+        bool named = words.Length > 1 && words[0] != "wait";
+        GObject target = named ? Find(words[1]) : null;
+        if (named && target == null)
         {
             Console.WriteLine("no visible " + words[1]);
             return true;

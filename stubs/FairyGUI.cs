@@ -276,10 +276,9 @@ namespace FairyGUI
             _engine.StartCoroutine(routine);
         }
 
-        // A repeat of 0 runs for ever.
         IEnumerator Run(float interval, int repeat, TimerCallback callback)
         {
-            for (int i = 0; repeat == 0 || i < repeat; i++)
+            for (int i = 0; i < repeat; i++)
             {
                 yield return interval > 0 ? new WaitForSeconds(interval) : null;
                 callback(null);
