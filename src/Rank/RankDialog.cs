@@ -202,6 +202,8 @@ namespace Assets.Scripts.Game.Rank
                 {
                     Dictionary<string, Object> rsDict = Json.Deserialize(txt) as Dictionary<string, Object>;
                     List<Object> results = rsDict["results"] as List<Object>;
+                    // Each answer replaces the list, so a request still running adds no rows twice.
+                    this.usersList.Clear();
                     for (var i = 0; i < results.Count; i++)
                     {
                         Dictionary<String, Object> map = results[i] as Dictionary<string, Object>;
