@@ -112,7 +112,7 @@ namespace Assets.Scripts.Game.Core
             _speedRate = 0.5f;
         }
 
-        public void RestMoveSpeed()
+        public void ResetMoveSpeed()
         {
             _speedRate = 1f;
         }

@@ -526,7 +526,7 @@ namespace Assets.Scripts.Game.Core
         {
             // The boost is dropped before pausing so the car does not resume at speed. This acts
             // only in the Run state.
-            RestMoveSpeed();        //恢复移动速度
+            ResetMoveSpeed();        //恢复移动速度
 
             _isPause = true;
 
@@ -536,7 +536,7 @@ namespace Assets.Scripts.Game.Core
         }
 
         //废弃
-        public void ContuineGame()
+        public void ContinueGame()
         {
             Time.timeScale = 1f;
             _isPause = false;
@@ -590,13 +590,13 @@ namespace Assets.Scripts.Game.Core
         }
 
         //结束加速状态
-        public void RestMoveSpeed()
+        public void ResetMoveSpeed()
         {
             if (_gameState == GameState.Run)
             {
                 if (_player != null)
                 {
-                    _player.RestMoveSpeed();
+                    _player.ResetMoveSpeed();
                 }
             }
         }

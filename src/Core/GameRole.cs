@@ -86,7 +86,7 @@ namespace Assets.Scripts.Game.Core
         }
 
         //设置选中的模型ID
-        public void SetSelectModleID(int id)
+        public void SetSelectModelID(int id)
         {
             PlayerPrefs.SetInt("isSelectModelID", id);
         }
@@ -98,12 +98,12 @@ namespace Assets.Scripts.Game.Core
 
         public void UnLockModel(int id)
         {
-            string uncolectModel = GetUnLockModel();
-            if (uncolectModel.IndexOf(("," + id + ",")) == -1)
+            string unlockedModels = GetUnLockModel();
+            if (unlockedModels.IndexOf(("," + id + ",")) == -1)
             {
                 //如果没解锁
-                uncolectModel = uncolectModel + id + ",";
-                PlayerPrefs.SetString("isYYModel", uncolectModel);
+                unlockedModels = unlockedModels + id + ",";
+                PlayerPrefs.SetString("isYYModel", unlockedModels);
             }
         }
 

@@ -19,7 +19,7 @@ namespace Assets.Scripts.Game.Rank
         public const string E_CloseRankDialog = "E_CloseRankDialog";
         private GList _rankList;
         private Controller _loadingStatus;
-        private GComponent _ownerPanle;
+        private GComponent _ownerPanel;
         private GTextField _ownerBestScoreTxt;
         private GButton _updateNameBtn;
         private GTextField _ownerUserName;
@@ -59,11 +59,11 @@ namespace Assets.Scripts.Game.Rank
             this._rankList.itemRenderer = RenderListItem;
             this._rankList.numItems = 0;
             this._loadingStatus = contentPane.GetController("LoadingStatus");
-            this._ownerPanle = this.contentPane.GetChild("ownerPanel").asCom;
-            this._updateNameBtn = this._ownerPanle.GetChild("updateNameBtn").asButton;
+            this._ownerPanel = this.contentPane.GetChild("ownerPanel").asCom;
+            this._updateNameBtn = this._ownerPanel.GetChild("updateNameBtn").asButton;
             this._updateNameBtn.onClick.Add(ShowUpdateUserNameDialog);
-            this._ownerUserName = this._ownerPanle.GetChild("ownerUserName").asTextField;
-            this._ownerBestScoreTxt = this._ownerPanle.GetChild("ownerBestScoreTxt").asTextField;
+            this._ownerUserName = this._ownerPanel.GetChild("ownerUserName").asTextField;
+            this._ownerBestScoreTxt = this._ownerPanel.GetChild("ownerBestScoreTxt").asTextField;
         }
 
         private void ShowUpdateUserNameDialog()

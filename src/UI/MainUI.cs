@@ -41,15 +41,15 @@ namespace Assets.Scripts.Game.UI
             _pauseDialog.asCom.GetChild("continueBtn").onClick.Add(() =>
             {
                 HidePauseDialog();
-                GameManager.inst.ContuineGame();
+                GameManager.inst.ContinueGame();
             });
 
             GObject fastBtn = _view.GetChild("fastBtn");
             fastBtn.onTouchBegin.Add(() => GameManager.inst.PlayerFast());
-            fastBtn.onTouchEnd.Add(() => GameManager.inst.RestMoveSpeed());
+            fastBtn.onTouchEnd.Add(() => GameManager.inst.ResetMoveSpeed());
             GObject brakeBtn = _view.GetChild("brakeBtn");
             brakeBtn.onTouchBegin.Add(() => GameManager.inst.PlayerBrake());
-            brakeBtn.onTouchEnd.Add(() => GameManager.inst.RestMoveSpeed());
+            brakeBtn.onTouchEnd.Add(() => GameManager.inst.ResetMoveSpeed());
 
             //看广告复活
             _fhPanel.asCom.GetChild("fhBtn").onClick.Add(() => UAds.Show(seen =>

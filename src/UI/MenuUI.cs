@@ -87,7 +87,7 @@ namespace Assets.Scripts.Game.UI
                 GameRole.inst.SubGold(price);
                 GameRole.inst.UnLockModel(_modelID);
             }
-            GameRole.inst.SetSelectModleID(_modelID);
+            GameRole.inst.SetSelectModelID(_modelID);
             GameManager.inst.SetPlayerModelID();
             ShowModel(_modelID);
         }
