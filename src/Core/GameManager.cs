@@ -464,7 +464,7 @@ namespace Assets.Scripts.Game.Core
                 //显示分享看广告复活按钮
                 if (engine.Ad.UnityAds.UAds.IsReady() && Param.inst.RandAdParams("use_rand_fh"))
                 {
-                    MainUI.inst.ShowFHBtn();
+                    MainUI.inst.ShowReviveBtn();
                     return;
                 }
                 ShowGameOverUI();
@@ -472,7 +472,7 @@ namespace Assets.Scripts.Game.Core
         }
 
         //消除撞击敌机
-        public void FreeFH()
+        public void Revive()
         {
             // Runs backwards because RemoveAt shifts later entries. Only collided cars go; the
             // rest stay on the track.

@@ -26,7 +26,7 @@ namespace Assets.Scripts.Game.Core
 
         private int _coinsCnt;
 
-        private Dictionary<int, int> _modelDjMap = new Dictionary<int, int>();
+        private Dictionary<int, int> _modelPriceMap = new Dictionary<int, int>();
 
         private RankDialog _rankDialog;
 
@@ -58,10 +58,10 @@ namespace Assets.Scripts.Game.Core
             }
             _coinsCnt = PlayerPrefs.GetInt("isCoinsCnt", 0);
 
-            // Every model, IDs 1 to 35, costs 100. GetModelDj throws for any other ID.
+            // Every model, IDs 1 to 35, costs 100. GetModelPrice throws for any other ID.
             for (int i = 1; i <= 35; i++)
             {
-                _modelDjMap[i] = 100;           //每辆小车默认单价
+                _modelPriceMap[i] = 100;           //每辆小车默认单价
             }
 
             if (!PlayerPrefs.HasKey("isYYModel"))
@@ -107,9 +107,9 @@ namespace Assets.Scripts.Game.Core
             }
         }
 
-        public int GetModelDj(int modelId)
+        public int GetModelPrice(int modelId)
         {
-            return _modelDjMap[modelId];
+            return _modelPriceMap[modelId];
         }
 
         public int GetCoinsCnt()
@@ -123,19 +123,19 @@ namespace Assets.Scripts.Game.Core
             PlayerPrefs.SetInt("isCoinsCnt", _coinsCnt);
         }
 
-        public bool CheckGoldIsEnough(int je)
+        public bool CheckGoldIsEnough(int amount)
         {
             int g = GetCoinsCnt();
-            return g >= je;
+            return g >= amount;
         }
 
-        public void SubGold(int je)
+        public void SubGold(int amount)
         {
             int g = GetCoinsCnt();
             // If the coins are too few, nothing is taken and the caller is not told.
-            if ((g - je) >= 0)
+            if ((g - amount) >= 0)
             {
-                g -= je;
+                g -= amount;
                 PlayerPrefs.SetInt("isCoinsCnt", g);
                 _coinsCnt = g;
             }

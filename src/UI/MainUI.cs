@@ -20,7 +20,7 @@ namespace Assets.Scripts.Game.UI
 
         private GObject _pauseDialog;
 
-        private GObject _fhPanel;
+        private GObject _revivePanel;
 
         void Awake()
         {
@@ -35,7 +35,7 @@ namespace Assets.Scripts.Game.UI
             _operTips = _view.GetChild("operTips");
             _operTips.onClick.Add(() => _operTips.visible = false);
             _pauseDialog = _view.GetChild("pauseDialog");
-            _fhPanel = _view.GetChild("fhPanel");
+            _revivePanel = _view.GetChild("fhPanel");
 
             _view.GetChild("pauseBtn").onClick.Add(() => GameManager.inst.Pause());
             _pauseDialog.asCom.GetChild("continueBtn").onClick.Add(() =>
@@ -52,17 +52,17 @@ namespace Assets.Scripts.Game.UI
             brakeBtn.onTouchEnd.Add(() => GameManager.inst.ResetMoveSpeed());
 
             //看广告复活
-            _fhPanel.asCom.GetChild("fhBtn").onClick.Add(() => UAds.Show(seen =>
+            _revivePanel.asCom.GetChild("fhBtn").onClick.Add(() => UAds.Show(seen =>
             {
                 if (seen)
                 {
-                    _fhPanel.visible = false;
-                    GameManager.inst.FreeFH();
+                    _revivePanel.visible = false;
+                    GameManager.inst.Revive();
                 }
             }));
-            _fhPanel.asCom.GetChild("skipBtn").onClick.Add(() =>
+            _revivePanel.asCom.GetChild("skipBtn").onClick.Add(() =>
             {
-                _fhPanel.visible = false;
+                _revivePanel.visible = false;
                 GameManager.inst.ShowGameOverUI();
             });
         }
@@ -102,9 +102,9 @@ namespace Assets.Scripts.Game.UI
             _pauseDialog.visible = false;
         }
 
-        public void ShowFHBtn()
+        public void ShowReviveBtn()
         {
-            _fhPanel.visible = true;
+            _revivePanel.visible = true;
         }
     }
 }

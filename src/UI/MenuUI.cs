@@ -61,7 +61,7 @@ namespace Assets.Scripts.Game.UI
         void ShowModel(int id)
         {
             _modelID = (id + 34) % 35 + 1;
-            string state = GameRole.inst.GetModelDj(_modelID).ToString();
+            string state = GameRole.inst.GetModelPrice(_modelID).ToString();
             if (_modelID == GameRole.inst.GetSelectModelID())
             {
                 state = "selected";
@@ -79,7 +79,7 @@ namespace Assets.Scripts.Game.UI
         {
             if (!IsUnLock(_modelID))
             {
-                int price = GameRole.inst.GetModelDj(_modelID);
+                int price = GameRole.inst.GetModelPrice(_modelID);
                 if (!GameRole.inst.CheckGoldIsEnough(price))
                 {
                     return;
