@@ -135,8 +135,7 @@ namespace Assets.Scripts.Game.Core
             int max = 36;       //不包含
             // The integer Random.Range leaves out its upper bound, so IDs run 1 to 35, the same
             // IDs GameRole gives a price.
-            int rnd = Random.Range(1, max);
-            return rnd;
+            return Random.Range(1, max);
         }
 
         //创建金币

@@ -99,7 +99,7 @@ namespace Assets.Scripts.Game.Core
         public void UnLockModel(int id)
         {
             string unlockedModels = GetUnLockModel();
-            if (unlockedModels.IndexOf(("," + id + ",")) == -1)
+            if (unlockedModels.IndexOf("," + id + ",") == -1)
             {
                 //如果没解锁
                 unlockedModels = unlockedModels + id + ",";
@@ -125,15 +125,14 @@ namespace Assets.Scripts.Game.Core
 
         public bool CheckGoldIsEnough(int amount)
         {
-            int g = GetCoinsCnt();
-            return g >= amount;
+            return GetCoinsCnt() >= amount;
         }
 
         public void SubGold(int amount)
         {
             int g = GetCoinsCnt();
             // If the coins are too few, nothing is taken and the caller is not told.
-            if ((g - amount) >= 0)
+            if (g - amount >= 0)
             {
                 g -= amount;
                 PlayerPrefs.SetInt("isCoinsCnt", g);
@@ -211,8 +210,7 @@ namespace Assets.Scripts.Game.Core
 
         public int GetMaxScore()
         {
-            int maxScore = EPlayerPrefs.GetInt("MaxScore", 0);
-            return maxScore;
+            return EPlayerPrefs.GetInt("MaxScore", 0);
         }
 
         public void SetMaxScore(int score)
